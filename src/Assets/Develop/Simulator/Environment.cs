@@ -1,0 +1,537 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using UnityEngine;
+
+public class Environment : MonoBehaviour
+{
+    static Environment instance;
+
+    public float fullRewardDeadline = 30f;
+    public float fuelPenaltyPerLitre = 0.05f;
+
+    public const int startingPortNo = 7710;
+    public const int maxPortNo = 8000;
+    const int FRAMES_TO_SKIP_ON_RESET = 1;
+    const int MAX_DATAGRAM_SIZE = 65507; // largest payload a single UDP datagram over IPv4 can carry
+
+    IPEndPoint ipep;
+    UdpClient socket;
+    IPEndPoint sender;
+
+
+    bool stepping = false;
+    bool quitting = false;
+    bool reseting = false;
+    bool isTerminal = false;
+
+    int skipFrames = 0;
+
+    public bool imageObservationSpace = false;
+    public int imageWidth = 14; //default
+    public int imageHeight = 10; //default
+    public const int imageChannels = 9; // 1 for bases + 3 for requests + 4 for ambulances + 1 for time of day
+
+    private void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+        if (instance == null)
+        {
+            instance = this;
+        }
+        else
+        {
+            DestroyObject(this.gameObject);
+        }
+    }
+
+    void Start()
+    {
+        
+        for (int __portNo = startingPortNo; socket == null && __portNo < maxPortNo; __portNo++) 
+        {
+            try
+            {
+                ipep = new IPEndPoint(IPAddress.Any, __portNo); // endpoint where server is listening
+                socket = new UdpClient(ipep);
+                Debug.Log("ERS Simulator bound to port " + __portNo);
+                System.Console.WriteLine("ERS Simulator bound to port " + __portNo);
+            }
+            catch (SocketException __e) 
+            {
+                //ignore
+            }
+        }
+
+        if (socket == null)
+        {
+            Debug.LogError("FATAL: Failed to bind to any port number. Quitting!!");
+            System.Console.WriteLine("FATAL: Failed to bind to any port number. Quitting!!");
+            quitting = true;
+            Application.Quit();
+        }
+
+        sender = new IPEndPoint(IPAddress.Any, 0);
+
+        //wait until init
+        do
+        {
+        }
+        while (!GetMessage().Equals("init"));
+        ReplyAck();
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (skipFrames > 0)
+        {
+            skipFrames--;
+            return;
+        }
+        if (stepping || reseting)
+        {
+            var state = GetCurrentObservation();
+            if (reseting)
+            {
+                ReplyObservation(state);
+                reseting = false;
+            }
+            if (stepping)
+            {
+                var reward = GetCurrentReward();
+                if (reward > 0f) { 
+                    Debug.Log("reward: " + reward);
+                }
+                var extraInfo = GetExtraInfo();
+                isTerminal = GetIsTerminal();
+                ReplyObservation(state, reward, isTerminal, extraInfo);
+                stepping = false;
+            }
+        }
+        while (!stepping && !quitting && !reseting)
+        {
+            string[] __rawMessage = GetMessage().Split(' ');
+            string message = __rawMessage[0];
+            string cmd = __rawMessage.Length > 1 ? __rawMessage[1] : null;
+            switch (message)
+            {
+                case "init":
+                    ReplyMessage("Sorry! I am already initialized");
+                    break;
+                case "reset":
+                    Game.Instance.Restart();
+                    skipFrames = FRAMES_TO_SKIP_ON_RESET;
+                    reseting = true;
+                    isTerminal = false;
+                    break;
+                case "seed":
+                    var seed = int.Parse(cmd);
+                    Game.Instance.SetRandomSeed(seed);
+                    ReplyAck();
+                    break;
+                case "step":
+                    if (isTerminal)
+                    {
+                        Debug.LogError("WTH! how dare agent call step after episode has ended without calling restart?");
+                    }
+                    var action = int.Parse(cmd);
+                    if (action < 0 || action >= GetActionSpaceLength())
+                    {
+                        Debug.LogError("Invalid action: " + action);
+                        ReplyMessage("Invalid action");
+                        break;
+                    }
+                    Act(action);
+                    stepping = true;
+                    break;
+                case "render":
+                    GameObject cam = GameObject.Find("Main Camera");
+                    cam.GetComponent<Camera>().enabled = !"close".Equals(cmd);
+                    ReplyAck();
+                    break;
+                case "none":
+                    break;
+                case "close":
+                    ReplyMessage("Quitting");
+                    socket.Close();
+                    Application.Quit();
+                    quitting = true;
+                    break;
+                case "set_image_observation_space":
+                    bool __includeImageObservationSpace = bool.Parse(cmd);
+                    if (__includeImageObservationSpace)
+                    {
+                        int __height = int.Parse(__rawMessage[2]);
+                        int __width = int.Parse(__rawMessage[3]);
+                        // the time of day occupies two cells of the first row and the image is sent as one datagram
+                        if (__height < 1 || __width < 2 || (long)__height * __width * imageChannels > MAX_DATAGRAM_SIZE)
+                        {
+                            Debug.LogError("Invalid image dimensions: " + __height + "x" + __width);
+                            ReplyMessage("Invalid image dimensions");
+                            break;
+                        }
+                        imageObservationSpace = true;
+                        imageHeight = __height;
+                        imageWidth = __width;
+                    }
+                    else
+                    {
+                        imageObservationSpace = false;
+                    } 
+                    ReplyAck();
+                    break;
+                case "observation_space":
+                    string __response = null;
+                    if (imageObservationSpace)
+                    {
+                        __response = "image " + imageHeight + " " + imageWidth + " " + imageChannels;
+                    }
+                    else
+                    {
+                        __response = "discrete " + GetObservationSpaceLength();
+                    }
+                    //send shape
+                    ReplyMessage(__response);
+                    break;
+                case "action_space_n":
+                    ReplyMessage(GetActionSpaceLength().ToString());
+                    break;
+                default:
+                    Debug.LogError("Unrecognized message");
+                    ReplyMessage("Unknown Command");
+                    break;
+            }
+        }
+    }
+
+    string GetMessage()
+    {
+        byte[] receivedBytes = socket.Receive(ref sender);
+        if (receivedBytes == null)
+        {
+            return "none";
+        }
+        string message = Encoding.ASCII.GetString(receivedBytes, 0, receivedBytes.Length);
+        return message;
+    }
+
+    void ReplyMessage(byte[] message)
+    {
+        socket.Send(message, message.Length, sender);
+    }
+
+    void ReplyMessage(string msg)
+    {
+        byte[] ack = Encoding.ASCII.GetBytes(msg);
+        socket.Send(ack, ack.Length, sender);
+    }
+
+    void ReplyAck()
+    {
+        byte[] ack = Encoding.ASCII.GetBytes("ack");
+        socket.Send(ack, ack.Length, sender);
+    }
+
+    void ReplyObservation(byte[] currentObservation, float reward, bool isTerminal, string extraInfo)
+    {
+        byte[] __extraInfoBytes = Encoding.ASCII.GetBytes(extraInfo);
+        byte[] observationMessage = new byte[currentObservation.Length + __extraInfoBytes.Length + 2 * sizeof(float)];
+        System.Buffer.BlockCopy(currentObservation, 0, observationMessage, 0, currentObservation.Length);
+        System.Buffer.BlockCopy(
+            new float[] { reward, (isTerminal ? 1f : 0f) }, 
+            0, observationMessage, currentObservation.Length, 2 * sizeof(float));
+        System.Buffer.BlockCopy(__extraInfoBytes, 0, observationMessage, currentObservation.Length + 2 * sizeof(float), __extraInfoBytes.Length);
+        ReplyMessage(observationMessage);
+    }
+
+    void ReplyObservation(byte[] currentObservation)
+    {
+        ReplyMessage(currentObservation);
+    }
+
+    byte[] GetCurrentObservation()
+    {
+        if (imageObservationSpace)
+        {
+            float[,,] __imageObservationBuffer = new float[imageHeight, imageWidth, imageChannels];
+            byte[,,] __observation = new byte[imageHeight, imageWidth, imageChannels];
+            Vector2 minCoordinates = new Vector2(-30 * 7f / 30, -30 * 5f / 30);
+            Vector2 maxCoordinates = new Vector2(30 * 7f / 30, 30 * 5f / 30);
+            foreach (var b in ERSManager.Instance.bases)
+            {
+                //compute the coordinates of the zone
+                Vector2 zoneCoordinates = GetZone(imageWidth, imageHeight, b.transform.position, minCoordinates, maxCoordinates);
+                __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] += (float)b.allocatedAmbulances.Count / ERSManager.Instance.AMBUALNCES_COUNT;
+                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] * 255); 
+            }
+            foreach (var req in RequestsPool.Instance.requests)
+            {
+                if (!req.gameObject.activeSelf)
+                    continue;
+                Vector2 zoneCoordinates = GetZone(imageWidth, imageHeight, req.transform.position, minCoordinates, maxCoordinates);
+                if (req.servicingAmbulance == null)
+                {
+                    //no ambulance assigned to it
+                    //(un)fulfilled orders
+                    __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] += 
+                        1f / RequestsPool.Instance.maximumRequests;
+                } 
+                else if (req.servicingAmbulance.state == Ambulance.State.InTransitToRequest)
+                {
+                    //fulfilled orders
+                    float previousFullfilledRequestCount = __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2];
+                    __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] += 
+                        1f / RequestsPool.Instance.maximumRequests;
+                    float ambulanceArrivalTime =
+                        (req.transform.position - req.servicingAmbulance.transform.position).magnitude
+                        / (maxCoordinates - minCoordinates).magnitude;
+                    float averageArrivalTime = (ambulanceArrivalTime
+                        + previousFullfilledRequestCount * RequestsPool.Instance.maximumRequests
+                        * __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3])
+                        / (__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] * RequestsPool.Instance.maximumRequests);
+                    __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] = averageArrivalTime;
+                }
+                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] * 255);
+                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] * 255);
+                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] * 255);
+            }
+
+            foreach (var ambulance in ERSManager.Instance.ambulances)
+            {
+                Vector2 zoneCoordinates = GetZone(imageWidth, imageHeight, ambulance.transform.position, minCoordinates, maxCoordinates);
+                switch (ambulance.state)
+                {
+                    case Ambulance.State.Idle:
+                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        break;
+                    case Ambulance.State.Relocating:
+                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        break;
+                    case Ambulance.State.InTransitToBase:
+                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        break;
+                    case Ambulance.State.InTransitToHospital:
+                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        break;
+                    case Ambulance.State.InTransitToRequest:
+                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        break;
+                }
+                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] * 255);
+                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] * 255);
+                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] * 255);
+                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] * 255);
+
+            }
+
+            //time
+            {
+                Vector2 timeOfDay = Game.Instance.GetTimeOfDayAsPointOnCircle();
+                __imageObservationBuffer[0, 0, 8] = (timeOfDay.x + 1) / 2;
+                __imageObservationBuffer[0, 1, 8] = (timeOfDay.y + 1) / 2;
+                __observation[0, 0, 8] = (byte)(__imageObservationBuffer[0, 0, 8] * 255);
+                __observation[0, 1, 8] = (byte)(__imageObservationBuffer[0, 1, 8] * 255);
+            }
+
+            //create byte array to send back
+            byte[] message = new byte[imageHeight * imageWidth * imageChannels];
+            System.Buffer.BlockCopy(__observation, 0, message, 0, message.Length);
+            return message;
+        } 
+        else
+        {
+            List<float> __observation = new List<float>();
+            float maxXCoordinate = 30 * 7f / 30;
+            float maxYCoordinate = 30 * 5f / 30;
+            //requests
+            foreach (var request in RequestsPool.Instance.requests)
+            {
+                if (!request.gameObject.activeSelf)
+                {
+                    __observation.AddRange(new float[] { 0, 0, 0, 0, 0 });
+                    continue;
+                }
+                float age = request.Age / 60; //requests are at max, an hour old. 
+                int assigned;
+                if (request.servicingAmbulance == null)
+                {
+                    assigned = 0;
+                }
+                else
+                {
+                    assigned = 1;
+                }
+                float x = request.transform.position.x / maxXCoordinate;
+                float z = request.transform.position.y / maxYCoordinate;
+                __observation.AddRange(new float[] { 1, age, assigned, x, z });
+            }
+
+            foreach (var b in ERSManager.Instance.bases)
+            {
+                __observation.Add((float)b.allocatedAmbulances.Count / ERSManager.Instance.AMBUALNCES_COUNT);
+                foreach (var ambulance in ERSManager.Instance.ambulances)
+                {
+                    if (b.allocatedAmbulances.Contains(ambulance))
+                    {
+                        __observation.Add(1);
+                    } 
+                    else
+                    {
+                        __observation.Add(0);
+                    }
+                    float[] state = new float[System.Enum.GetNames(typeof(Ambulance.State)).Length];
+                    state[(int)ambulance.state] = 1f;
+                    float[] __emptyLocation = new float[2];
+                    __observation.AddRange(state);
+                    __observation.AddRange(new float[] { ambulance.transform.position.x / maxXCoordinate, ambulance.transform.position.y / maxYCoordinate });
+                    __observation.AddRange(new float[] { ambulance.currentBase.transform.position.x / maxXCoordinate, ambulance.currentBase.transform.position.y / maxYCoordinate });
+                    if (ambulance.currentRequest != null)
+                    {
+                        __observation.AddRange(new float[] {
+                            ambulance.currentRequest.transform.position.x / maxXCoordinate,
+                            ambulance.currentRequest.transform.position.y / maxYCoordinate } );
+                    } 
+                    else
+                    {
+                        __observation.AddRange(__emptyLocation);
+                    }
+
+                    if (ambulance.currentHospital != null)
+                    {
+                        __observation.AddRange(new float[] {
+                            ambulance.currentHospital.transform.position.x / maxXCoordinate,
+                            ambulance.currentHospital.transform.position.y / maxYCoordinate } );
+                    } 
+                    else  
+                    {
+                        __observation.AddRange(__emptyLocation);
+                    }
+                }
+            }
+
+            //time
+        {
+            Vector2 timeOfDay = Game.Instance.GetTimeOfDayAsPointOnCircle();
+            __observation.Add(timeOfDay.x);
+            __observation.Add(timeOfDay.y);
+        }
+            float[] observationFloatArray = __observation.ToArray();
+            //return to bytes
+            byte[] message = new byte[observationFloatArray.Length * 4];
+            System.Buffer.BlockCopy(observationFloatArray, 0, message, 0, message.Length);
+            return message;
+        }
+    }
+
+    Vector2 GetZone(int X_Length, int Y_Length, Vector2 coordinates, Vector2 minCoordinates, Vector2 maxCoordinates)
+    {
+        int x_coordinate = (int)((coordinates.x - minCoordinates.x) * X_Length / (maxCoordinates.x - minCoordinates.x));
+        int y_coordinate = (int)((coordinates.y - minCoordinates.y) * Y_Length / (maxCoordinates.y - minCoordinates.y));
+        return new Vector2(x_coordinate, y_coordinate);
+    }
+
+    float GetCurrentReward()
+    {
+        // reward counts the requests served, weighted by how quickly they were served
+        float reward = 0f;
+        foreach (var request in ERSManager.Instance.requestsServedInThisFrame)
+        {
+            if(request.ServedIn < this.fullRewardDeadline)
+            {
+                reward += 1f;
+            } else if (request.ServedIn < 2*this.fullRewardDeadline)
+            {
+                reward += 0.5f;
+            } else
+            {
+                reward += 0;
+            }
+        }
+        ERSManager.Instance.requestsServedInThisFrame.Clear();
+        //fuel penalty disincentivizes unneccesary relocations
+        //eg. out of two empty ambulances, one relocating to base and nearest ambulance and the other not even relocating
+        //the agent should disincentivzed the unnecessary action
+        foreach (var amb in ERSManager.Instance.ambulances)
+        {
+            if(amb.state != Ambulance.State.Idle)
+            {
+                reward -= amb.MovePerFrame * Game.Instance.simulatedKmsPerUnit * fuelPenaltyPerLitre / amb.kmsPerLitre;
+            }
+        }
+        return reward;
+    }
+
+    bool GetIsTerminal()
+    {
+        return Game.Instance.Minutes > 24 * 60;
+    }
+
+    string GetExtraInfo()
+    {
+        StringBuilder builder = new StringBuilder();
+        builder.Append("{");
+        for (int baseIdx = 0; baseIdx < ERSManager.Instance.bases.Count; baseIdx++)
+        {
+            var b = ERSManager.Instance.bases[baseIdx];
+            builder.Append("\"base" + b.ID + "\":" + b.allocatedAmbulances.Count + ",");
+        }
+        int idleAmbulances = 0;
+        int goingToBaseAmbulances = 0;
+        int goingToHospitalAmbulances = 0;
+        int goingToRequestAmbulances = 0;
+        int relocatingAmbulances = 0;
+        foreach (var ambulance in ERSManager.Instance.ambulances)
+        {
+            switch (ambulance.state)
+            {
+                case Ambulance.State.Idle:
+                    idleAmbulances += 1;
+                    break;
+                case Ambulance.State.Relocating:
+                    relocatingAmbulances += 1;
+                    break;
+                case Ambulance.State.InTransitToBase:
+                    goingToBaseAmbulances += 1;
+                    break;
+                case Ambulance.State.InTransitToHospital:
+                    goingToHospitalAmbulances += 1;
+                    break;
+                case Ambulance.State.InTransitToRequest:
+                    goingToRequestAmbulances += 1;
+                    break;
+            }
+        }
+        builder.Append("\"ambs_idle\":" + idleAmbulances + ",");
+        builder.Append("\"ambs_relocating\":" + relocatingAmbulances + ",");
+        builder.Append("\"ambs_to_base\":" + goingToBaseAmbulances + ",");
+        builder.Append("\"ambs_to_request\":" + goingToRequestAmbulances + ",");
+        builder.Append("\"ambs_to_hospital\":" + goingToHospitalAmbulances);
+        builder.Append("}");
+        return builder.ToString();
+    }
+
+    void Act(int action)
+    {
+        // For action N, move an ambulance from base N%B to base N/B
+        // Where B is the number of bases
+        int baseCount = ERSManager.Instance.bases.Count;
+        Base from = ERSManager.Instance.bases[action % baseCount];
+        Base to = ERSManager.Instance.bases[action / baseCount];
+        ERSManager.Instance.RelocateAnAmbulance(from, to);
+    }
+
+    int GetObservationSpaceLength()
+    {
+        //Ugly, but the most effective way
+        //must return n requests, b bases, a ambulances
+        return GetCurrentObservation().Length / sizeof(float);
+    }
+
+    int GetActionSpaceLength()
+    {
+        return ERSManager.Instance.bases.Count * ERSManager.Instance.bases.Count;
+    }
+}
