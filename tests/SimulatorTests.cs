@@ -18,7 +18,12 @@ sealed class Simulator : IDisposable
     public Simulator()
     {
         var bound = new TaskCompletionSource<int>();
-        Process = new Process { StartInfo = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll")) { RedirectStandardOutput = true, RedirectStandardError = true } };
+        var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll"))
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        };
+        Process = new Process { StartInfo = start };
         Process.OutputDataReceived += (_, e) =>
         {
             var match = Regex.Match(e.Data ?? "", @"bound to port (\d+)");
@@ -27,7 +32,11 @@ sealed class Simulator : IDisposable
         Process.Start();
         Process.BeginOutputReadLine();
         Process.BeginErrorReadLine();
-        Assert.True(bound.Task.Wait(TimeSpan.FromSeconds(30)), "the simulator named no port");
+        if (!bound.Task.Wait(TimeSpan.FromSeconds(30)))
+        {
+            Process.Kill();
+            Assert.Fail("the simulator named no port");
+        }
         Port = bound.Task.Result;
         client.Client.ReceiveTimeout = 10000;
     }
@@ -35,8 +44,16 @@ sealed class Simulator : IDisposable
     public static Simulator Started()
     {
         var simulator = new Simulator();
-        Assert.Equal("ack", simulator.Say("init"));
-        return simulator;
+        try
+        {
+            Assert.Equal("ack", simulator.Say("init"));
+            return simulator;
+        }
+        catch
+        {
+            simulator.Dispose();
+            throw;
+        }
     }
 
     public byte[] Send(string command)
