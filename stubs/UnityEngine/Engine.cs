@@ -63,7 +63,7 @@ namespace UnityEngine
 
         static IEnumerable<MonoBehaviour> Scripts()
         {
-            return objects.Where(o => o.activeSelf && !o.destroyed).SelectMany(o => o.components.OfType<MonoBehaviour>());
+            return objects.SelectMany(o => o.components.OfType<MonoBehaviour>());
         }
 
         static void Load()
