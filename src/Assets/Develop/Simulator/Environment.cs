@@ -50,14 +50,14 @@ public class Environment : MonoBehaviour
     void Start()
     {
         
-        for (int __portNo = startingPortNo; socket == null && __portNo < maxPortNo; __portNo++) 
+        for (int portNo = startingPortNo; socket == null && portNo < maxPortNo; portNo++) 
         {
             try
             {
-                ipep = new IPEndPoint(IPAddress.Any, __portNo); // endpoint where server is listening
+                ipep = new IPEndPoint(IPAddress.Any, portNo); // endpoint where server is listening
                 socket = new UdpClient(ipep);
-                Debug.Log("ERS Simulator bound to port " + __portNo);
-                System.Console.WriteLine("ERS Simulator bound to port " + __portNo);
+                Debug.Log("ERS Simulator bound to port " + portNo);
+                System.Console.WriteLine("ERS Simulator bound to port " + portNo);
             }
             catch (SocketException __e) 
             {
@@ -113,9 +113,9 @@ public class Environment : MonoBehaviour
         }
         while (!stepping && !quitting && !reseting)
         {
-            string[] __rawMessage = GetMessage().Split(' ');
-            string message = __rawMessage[0];
-            string cmd = __rawMessage.Length > 1 ? __rawMessage[1] : null;
+            string[] rawMessage = GetMessage().Split(' ');
+            string message = rawMessage[0];
+            string cmd = rawMessage.Length > 1 ? rawMessage[1] : null;
             switch (message)
             {
                 case "init":
@@ -161,21 +161,21 @@ public class Environment : MonoBehaviour
                     quitting = true;
                     break;
                 case "set_image_observation_space":
-                    bool __includeImageObservationSpace = bool.Parse(cmd);
-                    if (__includeImageObservationSpace)
+                    bool includeImageObservationSpace = bool.Parse(cmd);
+                    if (includeImageObservationSpace)
                     {
-                        int __height = int.Parse(__rawMessage[2]);
-                        int __width = int.Parse(__rawMessage[3]);
+                        int height = int.Parse(rawMessage[2]);
+                        int width = int.Parse(rawMessage[3]);
                         // the time of day occupies two cells of the first row and the image is sent as one datagram
-                        if (__height < 1 || __width < 2 || (long)__height * __width * imageChannels > MAX_DATAGRAM_SIZE)
+                        if (height < 1 || width < 2 || (long)height * width * imageChannels > MAX_DATAGRAM_SIZE)
                         {
-                            Debug.LogError("Invalid image dimensions: " + __height + "x" + __width);
+                            Debug.LogError("Invalid image dimensions: " + height + "x" + width);
                             ReplyMessage("Invalid image dimensions");
                             break;
                         }
                         imageObservationSpace = true;
-                        imageHeight = __height;
-                        imageWidth = __width;
+                        imageHeight = height;
+                        imageWidth = width;
                     }
                     else
                     {
@@ -184,17 +184,17 @@ public class Environment : MonoBehaviour
                     ReplyAck();
                     break;
                 case "observation_space":
-                    string __response = null;
+                    string response = null;
                     if (imageObservationSpace)
                     {
-                        __response = "image " + imageHeight + " " + imageWidth + " " + imageChannels;
+                        response = "image " + imageHeight + " " + imageWidth + " " + imageChannels;
                     }
                     else
                     {
-                        __response = "discrete " + GetObservationSpaceLength();
+                        response = "discrete " + GetObservationSpaceLength();
                     }
                     //send shape
-                    ReplyMessage(__response);
+                    ReplyMessage(response);
                     break;
                 case "action_space_n":
                     ReplyMessage(GetActionSpaceLength().ToString());
@@ -237,13 +237,13 @@ public class Environment : MonoBehaviour
 
     void ReplyObservation(byte[] currentObservation, float reward, bool isTerminal, string extraInfo)
     {
-        byte[] __extraInfoBytes = Encoding.ASCII.GetBytes(extraInfo);
-        byte[] observationMessage = new byte[currentObservation.Length + __extraInfoBytes.Length + 2 * sizeof(float)];
+        byte[] extraInfoBytes = Encoding.ASCII.GetBytes(extraInfo);
+        byte[] observationMessage = new byte[currentObservation.Length + extraInfoBytes.Length + 2 * sizeof(float)];
         System.Buffer.BlockCopy(currentObservation, 0, observationMessage, 0, currentObservation.Length);
         System.Buffer.BlockCopy(
             new float[] { reward, (isTerminal ? 1f : 0f) }, 
             0, observationMessage, currentObservation.Length, 2 * sizeof(float));
-        System.Buffer.BlockCopy(__extraInfoBytes, 0, observationMessage, currentObservation.Length + 2 * sizeof(float), __extraInfoBytes.Length);
+        System.Buffer.BlockCopy(extraInfoBytes, 0, observationMessage, currentObservation.Length + 2 * sizeof(float), extraInfoBytes.Length);
         ReplyMessage(observationMessage);
     }
 
@@ -256,16 +256,16 @@ public class Environment : MonoBehaviour
     {
         if (imageObservationSpace)
         {
-            float[,,] __imageObservationBuffer = new float[imageHeight, imageWidth, imageChannels];
-            byte[,,] __observation = new byte[imageHeight, imageWidth, imageChannels];
+            float[,,] imageObservationBuffer = new float[imageHeight, imageWidth, imageChannels];
+            byte[,,] observation = new byte[imageHeight, imageWidth, imageChannels];
             Vector2 minCoordinates = new Vector2(-30 * 7f / 30, -30 * 5f / 30);
             Vector2 maxCoordinates = new Vector2(30 * 7f / 30, 30 * 5f / 30);
             foreach (var b in ERSManager.Instance.bases)
             {
                 //compute the coordinates of the zone
                 Vector2 zoneCoordinates = GetZone(imageWidth, imageHeight, b.transform.position, minCoordinates, maxCoordinates);
-                __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] += (float)b.allocatedAmbulances.Count / ERSManager.Instance.AMBUALNCES_COUNT;
-                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] * 255); 
+                imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] += (float)b.allocatedAmbulances.Count / ERSManager.Instance.AMBUALNCES_COUNT;
+                observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] = (byte)(imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 0] * 255); 
             }
             foreach (var req in RequestsPool.Instance.requests)
             {
@@ -276,27 +276,27 @@ public class Environment : MonoBehaviour
                 {
                     //no ambulance assigned to it
                     //(un)fulfilled orders
-                    __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] += 
+                    imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] += 
                         1f / RequestsPool.Instance.maximumRequests;
                 } 
                 else if (req.servicingAmbulance.state == Ambulance.State.InTransitToRequest)
                 {
                     //fulfilled orders
-                    float previousFullfilledRequestCount = __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2];
-                    __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] += 
+                    float previousFullfilledRequestCount = imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2];
+                    imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] += 
                         1f / RequestsPool.Instance.maximumRequests;
                     float ambulanceArrivalTime =
                         (req.transform.position - req.servicingAmbulance.transform.position).magnitude
                         / (maxCoordinates - minCoordinates).magnitude;
                     float averageArrivalTime = (ambulanceArrivalTime
                         + previousFullfilledRequestCount * RequestsPool.Instance.maximumRequests
-                        * __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3])
-                        / (__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] * RequestsPool.Instance.maximumRequests);
-                    __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] = averageArrivalTime;
+                        * imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3])
+                        / (imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] * RequestsPool.Instance.maximumRequests);
+                    imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] = averageArrivalTime;
                 }
-                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] * 255);
-                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] * 255);
-                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] * 255);
+                observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] = (byte)(imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 1] * 255);
+                observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] = (byte)(imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 2] * 255);
+                observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] = (byte)(imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 3] * 255);
             }
 
             foreach (var ambulance in ERSManager.Instance.ambulances)
@@ -305,45 +305,45 @@ public class Environment : MonoBehaviour
                 switch (ambulance.state)
                 {
                     case Ambulance.State.Idle:
-                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
                         break;
                     case Ambulance.State.Relocating:
-                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
                         break;
                     case Ambulance.State.InTransitToBase:
-                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
                         break;
                     case Ambulance.State.InTransitToHospital:
-                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
                         break;
                     case Ambulance.State.InTransitToRequest:
-                        __imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
+                        imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] += 1f / ERSManager.Instance.AMBUALNCES_COUNT;
                         break;
                 }
-                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] * 255);
-                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] * 255);
-                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] * 255);
-                __observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] = (byte)(__imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] * 255);
+                observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] = (byte)(imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 4] * 255);
+                observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] = (byte)(imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 5] * 255);
+                observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] = (byte)(imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 6] * 255);
+                observation[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] = (byte)(imageObservationBuffer[(int)zoneCoordinates.y, (int)zoneCoordinates.x, 7] * 255);
 
             }
 
             //time
             {
                 Vector2 timeOfDay = Game.Instance.GetTimeOfDayAsPointOnCircle();
-                __imageObservationBuffer[0, 0, 8] = (timeOfDay.x + 1) / 2;
-                __imageObservationBuffer[0, 1, 8] = (timeOfDay.y + 1) / 2;
-                __observation[0, 0, 8] = (byte)(__imageObservationBuffer[0, 0, 8] * 255);
-                __observation[0, 1, 8] = (byte)(__imageObservationBuffer[0, 1, 8] * 255);
+                imageObservationBuffer[0, 0, 8] = (timeOfDay.x + 1) / 2;
+                imageObservationBuffer[0, 1, 8] = (timeOfDay.y + 1) / 2;
+                observation[0, 0, 8] = (byte)(imageObservationBuffer[0, 0, 8] * 255);
+                observation[0, 1, 8] = (byte)(imageObservationBuffer[0, 1, 8] * 255);
             }
 
             //create byte array to send back
             byte[] message = new byte[imageHeight * imageWidth * imageChannels];
-            System.Buffer.BlockCopy(__observation, 0, message, 0, message.Length);
+            System.Buffer.BlockCopy(observation, 0, message, 0, message.Length);
             return message;
         } 
         else
         {
-            List<float> __observation = new List<float>();
+            List<float> observation = new List<float>();
             float maxXCoordinate = 30 * 7f / 30;
             float maxYCoordinate = 30 * 5f / 30;
             //requests
@@ -351,7 +351,7 @@ public class Environment : MonoBehaviour
             {
                 if (!request.gameObject.activeSelf)
                 {
-                    __observation.AddRange(new float[] { 0, 0, 0, 0, 0 });
+                    observation.AddRange(new float[] { 0, 0, 0, 0, 0 });
                     continue;
                 }
                 float age = request.Age / 60; //requests are at max, an hour old. 
@@ -366,48 +366,48 @@ public class Environment : MonoBehaviour
                 }
                 float x = request.transform.position.x / maxXCoordinate;
                 float z = request.transform.position.y / maxYCoordinate;
-                __observation.AddRange(new float[] { 1, age, assigned, x, z });
+                observation.AddRange(new float[] { 1, age, assigned, x, z });
             }
 
             foreach (var b in ERSManager.Instance.bases)
             {
-                __observation.Add((float)b.allocatedAmbulances.Count / ERSManager.Instance.AMBUALNCES_COUNT);
+                observation.Add((float)b.allocatedAmbulances.Count / ERSManager.Instance.AMBUALNCES_COUNT);
                 foreach (var ambulance in ERSManager.Instance.ambulances)
                 {
                     if (b.allocatedAmbulances.Contains(ambulance))
                     {
-                        __observation.Add(1);
+                        observation.Add(1);
                     } 
                     else
                     {
-                        __observation.Add(0);
+                        observation.Add(0);
                     }
                     float[] state = new float[System.Enum.GetNames(typeof(Ambulance.State)).Length];
                     state[(int)ambulance.state] = 1f;
-                    float[] __emptyLocation = new float[2];
-                    __observation.AddRange(state);
-                    __observation.AddRange(new float[] { ambulance.transform.position.x / maxXCoordinate, ambulance.transform.position.y / maxYCoordinate });
-                    __observation.AddRange(new float[] { ambulance.currentBase.transform.position.x / maxXCoordinate, ambulance.currentBase.transform.position.y / maxYCoordinate });
+                    float[] emptyLocation = new float[2];
+                    observation.AddRange(state);
+                    observation.AddRange(new float[] { ambulance.transform.position.x / maxXCoordinate, ambulance.transform.position.y / maxYCoordinate });
+                    observation.AddRange(new float[] { ambulance.currentBase.transform.position.x / maxXCoordinate, ambulance.currentBase.transform.position.y / maxYCoordinate });
                     if (ambulance.currentRequest != null)
                     {
-                        __observation.AddRange(new float[] {
+                        observation.AddRange(new float[] {
                             ambulance.currentRequest.transform.position.x / maxXCoordinate,
                             ambulance.currentRequest.transform.position.y / maxYCoordinate } );
                     } 
                     else
                     {
-                        __observation.AddRange(__emptyLocation);
+                        observation.AddRange(emptyLocation);
                     }
 
                     if (ambulance.currentHospital != null)
                     {
-                        __observation.AddRange(new float[] {
+                        observation.AddRange(new float[] {
                             ambulance.currentHospital.transform.position.x / maxXCoordinate,
                             ambulance.currentHospital.transform.position.y / maxYCoordinate } );
                     } 
                     else  
                     {
-                        __observation.AddRange(__emptyLocation);
+                        observation.AddRange(emptyLocation);
                     }
                 }
             }
@@ -415,10 +415,10 @@ public class Environment : MonoBehaviour
             //time
         {
             Vector2 timeOfDay = Game.Instance.GetTimeOfDayAsPointOnCircle();
-            __observation.Add(timeOfDay.x);
-            __observation.Add(timeOfDay.y);
+            observation.Add(timeOfDay.x);
+            observation.Add(timeOfDay.y);
         }
-            float[] observationFloatArray = __observation.ToArray();
+            float[] observationFloatArray = observation.ToArray();
             //return to bytes
             byte[] message = new byte[observationFloatArray.Length * 4];
             System.Buffer.BlockCopy(observationFloatArray, 0, message, 0, message.Length);
