@@ -59,7 +59,7 @@ public class Environment : MonoBehaviour
                 Debug.Log("ERS Simulator bound to port " + portNo);
                 System.Console.WriteLine("ERS Simulator bound to port " + portNo);
             }
-            catch (SocketException __e) 
+            catch (SocketException)
             {
                 //ignore
             }
