@@ -114,9 +114,9 @@ public class Environment : MonoBehaviour
         while (!stepping && !quitting && !reseting)
         {
             string[] rawMessage = GetMessage().Split(' ');
-            string message = rawMessage[0];
-            string cmd = rawMessage.Length > 1 ? rawMessage[1] : null;
-            switch (message)
+            string command = rawMessage[0];
+            string argument = rawMessage.Length > 1 ? rawMessage[1] : null;
+            switch (command)
             {
                 case "init":
                     ReplyMessage("Sorry! I am already initialized");
@@ -128,7 +128,7 @@ public class Environment : MonoBehaviour
                     isTerminal = false;
                     break;
                 case "seed":
-                    var seed = int.Parse(cmd);
+                    var seed = int.Parse(argument);
                     Game.Instance.SetRandomSeed(seed);
                     ReplyAck();
                     break;
@@ -137,7 +137,7 @@ public class Environment : MonoBehaviour
                     {
                         Debug.LogError("WTH! how dare agent call step after episode has ended without calling restart?");
                     }
-                    var action = int.Parse(cmd);
+                    var action = int.Parse(argument);
                     if (action < 0 || action >= GetActionSpaceLength())
                     {
                         Debug.LogError("Invalid action: " + action);
@@ -149,7 +149,7 @@ public class Environment : MonoBehaviour
                     break;
                 case "render":
                     GameObject cam = GameObject.Find("Main Camera");
-                    cam.GetComponent<Camera>().enabled = !"close".Equals(cmd);
+                    cam.GetComponent<Camera>().enabled = !"close".Equals(argument);
                     ReplyAck();
                     break;
                 case "none":
@@ -161,7 +161,7 @@ public class Environment : MonoBehaviour
                     quitting = true;
                     break;
                 case "set_image_observation_space":
-                    bool includeImageObservationSpace = bool.Parse(cmd);
+                    bool includeImageObservationSpace = bool.Parse(argument);
                     if (includeImageObservationSpace)
                     {
                         int height = int.Parse(rawMessage[2]);
@@ -225,8 +225,8 @@ public class Environment : MonoBehaviour
 
     void ReplyMessage(string msg)
     {
-        byte[] ack = Encoding.ASCII.GetBytes(msg);
-        socket.Send(ack, ack.Length, sender);
+        byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
+        socket.Send(msgBytes, msgBytes.Length, sender);
     }
 
     void ReplyAck()
