@@ -420,7 +420,7 @@ public class Environment : MonoBehaviour
         }
             float[] observationFloatArray = observation.ToArray();
             //return to bytes
-            byte[] message = new byte[observationFloatArray.Length * 4];
+            byte[] message = new byte[observationFloatArray.Length * sizeof(float)];
             System.Buffer.BlockCopy(observationFloatArray, 0, message, 0, message.Length);
             return message;
         }
