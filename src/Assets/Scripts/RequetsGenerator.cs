@@ -11,8 +11,8 @@ public class RequetsGenerator : MonoBehaviour
 	{
 		// Find how many requests are to be generated per frame; then choose this script to generate a request according to thata
 		// probability.
-		float requestsPerMin = requestsPerHour / 3600.0f;
-		float requestsPerFrame = Game.Instance.simulatedSecondsPerFrame * requestsPerMin;
+		float requestsPerSecond = requestsPerHour / 3600.0f;
+		float requestsPerFrame = Game.Instance.simulatedSecondsPerFrame * requestsPerSecond;
 		float probabilityOfGeneratingARequestInEachFrame = requestsPerFrame;
 		var r = (float)Game.Instance.Random.NextDouble();
 		if (r < probabilityOfGeneratingARequestInEachFrame)
