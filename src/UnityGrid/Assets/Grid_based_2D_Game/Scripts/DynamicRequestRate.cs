@@ -17,10 +17,8 @@ public class DynamicRequestRate : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        Game game = Game.Instance;
-
         float peakTime = this.peakTime * Mathf.PI;
-        float currentTime = game.GetTimeOfDayAsFractionOfDayPassed() * Mathf.PI;
+        float currentTime = Game.Instance.GetTimeOfDayAsFractionOfDayPassed() * Mathf.PI;
         rg.requestsPerHour = maxRequestsPerHour * Mathf.Cos(peakTime - currentTime) * Mathf.Cos(peakTime - currentTime);
     }
 }
